@@ -1,12 +1,15 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
+using System.Text;
 using System.Windows.Forms;
 using Microsoft.CSharp.RuntimeBinder;
+using Microsoft.Win32;
 using mshtml;
 using SHDocVw;
 using Binder = Microsoft.CSharp.RuntimeBinder.Binder;
@@ -37,6 +40,11 @@ namespace ZalriVel
         private float height;
         private string identity;
 
+        public RPABHO()
+        {
+            Identity = CreatIEIDENTITY();
+        }
+
         /// <summary>
         /// This overload takes handles as int and passes this class's COPYDATASTRUCT, whose dwData
         /// and lpData are pointer-sized, unlike the one in ImportFromDLL.
@@ -48,13 +56,15 @@ namespace ZalriVel
         private static extern int FindWindow(string lpClassName, string lpWindowName);
 
         /// <summary>
-        /// Returns 0, read by COM as S_OK, with a null site pointer.
+        /// Returns the HRESULT of QueryInterface on the site for the asked interface.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int Getsite(ref Guid guid, out IntPtr ppvsite)
         {
-            ppvsite = IntPtr.Zero;
-            return 0;
+            IntPtr site = Marshal.GetIUnknownForObject(webBrowser);
+            int hr = Marshal.QueryInterface(site, ref guid, out ppvsite);
+            Marshal.Release(site);
+            return hr;
         }
 
         /// <summary>
@@ -63,54 +73,114 @@ namespace ZalriVel
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int Setsite([MarshalAs(UnmanagedType.IUnknown)] object site)
         {
+            if (site == null)
+            {
+                WindowClosing();
+                webBrowser = null;
+                return 0;
+            }
+            webBrowser = (SHDocVw.WebBrowser)site;
+            RegisterEventHandlers();
+            SocketClient client = SocketClient.Instance();
+            client.IDENTITY = Identity;
+            client.RaiseMessage += SocketClient_RaiseMessage;
+            client.Start();
+            client.register();
+            client.IEStartReceiveMessage();
             return 0;
+        }
+
+        private void SocketClient_RaiseMessage(string msg)
+        {
+            message = msg;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RegisterEventHandlers()
         {
+            webBrowser.BeforeNavigate2 += BeforeNavigate2;
+            webBrowser.DocumentComplete += OnDocumentComplete;
+            webBrowser.OnQuit += WindowClosing;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void BeforeNavigate2(object o, ref object p)
         {
+            BeforeNavigate2(p.ToString());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void BeforeNavigate2(string o)
         {
+            if (mainDocument != null)
+                StopPicker();
+            activeUrl = o;
+            WriteLog("BeforeNavigate2", o);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnDocumentComplete(object o, ref object p)
         {
+            if (o != webBrowser)
+                return;
+            mainDocument = (HTMLDocument)webBrowser.Document;
+            activeUrl = p.ToString();
+            WriteLog("DocumentComplete", activeUrl);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void AddMouseMoveListener(HTMLDocument o)
         {
+            o.onmousemove += Document_onmousemove;
+            foreach (IHTMLIFrameElement frame in o.getElementsByTagName("iframe"))
+                FramesRecursion(frame);
+        }
+
+        private void Document_onmousemove(IHTMLEventObj e)
+        {
+            HandleMouseMove((HTMLDocument)e.srcElement.document, out _, out _);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveActiveElementStyle()
         {
+            activeElement?.style.removeAttribute(MARKSTYLE);
         }
 
         /// <summary>
-        /// Both outputs are zero on every call.
+        /// The outputs are the mouse's client point in the document.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleMouseMove(HTMLDocument o, out int p, out int s)
         {
-            p = 0;
-            s = 0;
+            p = o.parentWindow.@event.clientX;
+            s = o.parentWindow.@event.clientY;
+            IHTMLElement element = o.elementFromPoint(p, s);
+            if (element == activeElement)
+                return;
+            RemoveActiveElementStyle();
+            activeElement = element;
+            SetElementStyle(o, MARKSTYLE, "2px solid red");
+            xpath = JoinXpath(element);
+            float left = 0, top = 0;
+            for (IHTMLElement e = element; e != null; e = e.offsetParent)
+            {
+                left += e.offsetLeft;
+                top += e.offsetTop;
+            }
+            GetPos(left, top, element.offsetWidth, element.offsetHeight);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WindowClosing()
         {
+            webBrowser.BeforeNavigate2 -= BeforeNavigate2;
+            webBrowser.DocumentComplete -= OnDocumentComplete;
+            webBrowser.OnQuit -= WindowClosing;
+            SocketClient.Instance().RaiseMessage -= SocketClient_RaiseMessage;
+            SocketClient.Instance().Dispose();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -122,6 +192,7 @@ namespace ZalriVel
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetElementStyle(HTMLDocument o, string p, string s)
         {
+            activeElement.style.setAttribute(p, s);
         }
 
 
@@ -134,43 +205,87 @@ namespace ZalriVel
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveMouseMoveListener(HTMLDocument o)
         {
+            o.onmousemove -= Document_onmousemove;
+            foreach (IHTMLIFrameElement frame in o.getElementsByTagName("iframe"))
+            {
+                HTMLDocument frameDocument = FrameDocument(frame);
+                if (frameDocument != null)
+                    RemoveMouseMoveListener(frameDocument);
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveAllStyle()
         {
+            RemoveStyle(mainDocument);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void GetPos(float o, float p, float s, float v)
         {
+            x = o + toolBarWidth;
+            y = p + toolBarHeight - scrollHeight;
+            width = s;
+            height = v;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RemoveStyle(HTMLDocument o)
         {
+            foreach (IHTMLElement element in o.all)
+                element.style.removeAttribute(MARKSTYLE);
+            foreach (IHTMLIFrameElement frame in o.getElementsByTagName("iframe"))
+            {
+                HTMLDocument frameDocument = FrameDocument(frame);
+                if (frameDocument != null)
+                    RemoveStyle(frameDocument);
+            }
         }
 
 
         /// <summary>
-        /// Returns true for every frame, including null.
+        /// Returns false for a null frame or one whose document cannot be reached.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool FramesRecursion(IHTMLIFrameElement frameDoc)
         {
+            HTMLDocument frameDocument = FrameDocument(frameDoc);
+            if (frameDocument == null)
+                return false;
+            AddMouseMoveListener(frameDocument);
             return true;
+        }
+
+        private static HTMLDocument FrameDocument(IHTMLIFrameElement frame)
+        {
+            try
+            {
+                return (HTMLDocument)((dynamic)frame).contentWindow.document;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private MemoryStream GetMemoryStream(int o, int p, int s, int v)
         {
-            return null;
+            using (Bitmap bitmap = new Bitmap(s, v))
+            {
+                using (Graphics graphics = Graphics.FromImage(bitmap))
+                    graphics.CopyFromScreen(o, p, 0, 0, new Size(s, v));
+                MemoryStream stream = new MemoryStream();
+                bitmap.Save(stream, ImageFormat.Png);
+                return stream;
+            }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string ImageToBase64(MemoryStream o)
         {
-            return null;
+            using (o)
+                return Convert.ToBase64String(o.ToArray());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -191,6 +306,8 @@ namespace ZalriVel
         [ComRegisterFunction]
         public static void RegisterBHO(Type type)
         {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(BHOKEYNAME + "\\" + type.GUID.ToString("B")))
+                key.SetValue("NoExplorer", 1);
         }
 
         
@@ -198,6 +315,7 @@ namespace ZalriVel
         [ComUnregisterFunction]
         public static void UnregisterBHO(Type type)
         {
+            Registry.LocalMachine.DeleteSubKey(BHOKEYNAME + "\\" + type.GUID.ToString("B"), false);
         }
 
         #endregion
@@ -207,77 +325,77 @@ namespace ZalriVel
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetMessage()
         {
-            return null;
+            return message;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SendMessage(string msg)
         {
+            SocketClient.Instance().SendMessage(msg);
         }
         
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool getIEStatus()
         {
-            return true;
+            return webBrowser != null && !webBrowser.Busy && webBrowser.ReadyState == tagREADYSTATE.READYSTATE_COMPLETE;
         }
 
         /// <summary>
-        /// The getter returns 0 and the setter discards its value, so the toolBarHeight field is
-        /// never read or written through this property; the same holds for the properties below.
+        /// Reads and writes the toolBarHeight field; each property below does the same with its own.
         /// </summary>
         public int ToolBarHeight
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get { return 0; }
-            [MethodImpl(MethodImplOptions.NoInlining)] set { }
+            [MethodImpl(MethodImplOptions.NoInlining)] get { return toolBarHeight; }
+            [MethodImpl(MethodImplOptions.NoInlining)] set { toolBarHeight = value; }
         }
 
         public int ToolBarWidth
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get { return 0; }
-            [MethodImpl(MethodImplOptions.NoInlining)] set { }
+            [MethodImpl(MethodImplOptions.NoInlining)] get { return toolBarWidth; }
+            [MethodImpl(MethodImplOptions.NoInlining)] set { toolBarWidth = value; }
         }
 
         public int ScrollHeight
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get { return 0; }
-            [MethodImpl(MethodImplOptions.NoInlining)] set { }
+            [MethodImpl(MethodImplOptions.NoInlining)] get { return scrollHeight; }
+            [MethodImpl(MethodImplOptions.NoInlining)] set { scrollHeight = value; }
         }
 
         public IHTMLElement ActiveElement
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get { return null; }
-            [MethodImpl(MethodImplOptions.NoInlining)] set { }
+            [MethodImpl(MethodImplOptions.NoInlining)] get { return activeElement; }
+            [MethodImpl(MethodImplOptions.NoInlining)] set { activeElement = value; }
         }
 
         public float X
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get { return 0; }
-            [MethodImpl(MethodImplOptions.NoInlining)] set { }
+            [MethodImpl(MethodImplOptions.NoInlining)] get { return x; }
+            [MethodImpl(MethodImplOptions.NoInlining)] set { x = value; }
         }
 
         public float Y
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get { return 0; }
-            [MethodImpl(MethodImplOptions.NoInlining)] set { }
+            [MethodImpl(MethodImplOptions.NoInlining)] get { return y; }
+            [MethodImpl(MethodImplOptions.NoInlining)] set { y = value; }
         }
 
         public float Width
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get { return 0; }
-            [MethodImpl(MethodImplOptions.NoInlining)] set { }
+            [MethodImpl(MethodImplOptions.NoInlining)] get { return width; }
+            [MethodImpl(MethodImplOptions.NoInlining)] set { width = value; }
         }
 
         public float Height
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get { return 0; }
-            [MethodImpl(MethodImplOptions.NoInlining)] set { }
+            [MethodImpl(MethodImplOptions.NoInlining)] get { return height; }
+            [MethodImpl(MethodImplOptions.NoInlining)] set { height = value; }
         }
 
         public string XPath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)] get { return null; }
-            [MethodImpl(MethodImplOptions.NoInlining)] set { }
+            [MethodImpl(MethodImplOptions.NoInlining)] get { return xpath; }
+            [MethodImpl(MethodImplOptions.NoInlining)] set { xpath = value; }
         }
 
         /// <summary>
@@ -288,57 +406,98 @@ namespace ZalriVel
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetToolBarHeight(int height)
         {
+            toolBarHeight = height;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetToolBarWidth(int width)
         {
+            toolBarWidth = width;
         }
 
         /// <summary>
-        /// Returns null for every rectangle, whatever the coordinates.
+        /// Returns that rectangle of the screen as a PNG image in base64.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetImage(int fromX, int fromY, int toX, int toY)
         {
-            return null;
+            return ImageToBase64(GetMemoryStream(fromX, fromY, toX - fromX, toY - fromY));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void StartPicker()
         {
+            AddMouseMoveListener(mainDocument);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public IHTMLElement StopPicker()
         {
-            return null;
+            RemoveMouseMoveListener(mainDocument);
+            RemoveAllStyle();
+            return activeElement;
         }
 
         /// <summary>
-        /// Returns null for every path, so callers must handle a null element.
+        /// Returns null where a step finds nothing, so callers must handle a null element.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public IHTMLElement getElementByXpath(string xpath)
         {
-            return null;
+            IHTMLElement element = null;
+            foreach (string step in xpath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = step.Split('[', ']');
+                int n = parts.Length > 1 ? int.Parse(parts[1]) : 1;
+                if (element == null)
+                {
+                    element = mainDocument.documentElement;
+                    if (n != 1 || !string.Equals(element.tagName, parts[0], StringComparison.OrdinalIgnoreCase))
+                        return null;
+                    continue;
+                }
+                IHTMLElementCollection children = (IHTMLElementCollection)element.children;
+                int index = getChildIndexByName(children, n, parts[0]);
+                if (index < 0)
+                    return null;
+                element = (IHTMLElement)children.item(index);
+            }
+            return element;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private int getChildIndexByName(IHTMLElementCollection doc, int p, string name)
         {
-            return 0;
+            for (int i = 0; i < doc.length; i++)
+                if (string.Equals(((IHTMLElement)doc.item(i)).tagName, name, StringComparison.OrdinalIgnoreCase) && --p == 0)
+                    return i;
+            return -1;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void joinXpath(IHTMLElement o, ref string p)
         {
+            if (o == null)
+                return;
+            int n = 1;
+            if (o.parentElement != null)
+                foreach (IHTMLElement sibling in (IHTMLElementCollection)o.parentElement.children)
+                {
+                    if (sibling == o)
+                        break;
+                    if (sibling.tagName == o.tagName)
+                        n++;
+                }
+            p = "/" + o.tagName.ToLower() + "[" + n + "]" + p;
+            joinXpath(o.parentElement, ref p);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string JoinXpath(IHTMLElement element)
         {
-            return null;
+            string path = "";
+            joinXpath(element, ref path);
+            return path;
         }
 
         /// <summary>
@@ -348,31 +507,57 @@ namespace ZalriVel
         public event SendBytesEvent OnSendBytes;
 
         /// <summary>
-        /// Returns true for every destination window and flag, so the result does not signal
-        /// delivery.
+        /// Returns false when no window has that title; the result does not signal that the
+        /// window read the data.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SendString(string destWindow, uint flag, string str)
         {
+            if (!CopyData(destWindow, flag, Encoding.UTF8.GetBytes(str)))
+                return false;
+            OnSendString?.Invoke(this, flag, str);
             return true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SendBytes(string destWindow, uint flag, byte[] data)
         {
+            if (!CopyData(destWindow, flag, data))
+                return false;
+            OnSendBytes?.Invoke(this, flag, data);
+            return true;
+        }
+
+        private static bool CopyData(string destWindow, uint flag, byte[] data)
+        {
+            int hWnd = FindWindow(null, destWindow);
+            if (hWnd == 0)
+                return false;
+            COPYDATASTRUCT cds = new COPYDATASTRUCT { dwData = (IntPtr)flag, cbData = data.Length, lpData = Marshal.AllocHGlobal(data.Length) };
+            try
+            {
+                Marshal.Copy(data, 0, cds.lpData, data.Length);
+                SendMessage(hWnd, ImportFromDLL.WM_COPYDATA, 0, ref cds);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(cds.lpData);
+            }
             return true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void WriteLog(string title, string msg)
         {
+            if (DebugPrintOpen)
+                RPALog.WriteLog(title, msg);
         }
         
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string CreatIEIDENTITY()
         {
-            return null;
+            return "IE" + Guid.NewGuid();
         }
 
         #endregion
@@ -388,8 +573,9 @@ namespace ZalriVel
         }
 
         // BHOKEYNAME
-        public static string BHOKEYNAME;
-        private static bool DebugPrintOpen;
+        public static string BHOKEYNAME = @"Software\Microsoft\Windows\CurrentVersion\Explorer\Browser Helper Objects";
+        private static bool DebugPrintOpen = true;
+        private const string MARKSTYLE = "outline";
         #endregion
     }
 }

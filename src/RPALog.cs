@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Runtime.CompilerServices;
 
 namespace ZalriVel
@@ -7,9 +9,13 @@ namespace ZalriVel
     /// </summary>
     public class RPALog
     {
+        public static readonly string LogFile = Path.Combine(Path.GetTempPath(), "RPALog.txt");
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void WriteLog(string title, string msg)
         {
+            lock (LogFile)
+                File.AppendAllText(LogFile, $"{DateTime.Now:yyyy-MM-dd HH:mm:ss.fff} {title} {msg}{Environment.NewLine}");
         }
     }
 }

@@ -40,46 +40,64 @@ namespace ZalriVel
         [MethodImpl(MethodImplOptions.NoInlining)]
         public SocketClient()
         {
+            ServerPath = "ws://127.0.0.1:9910/";
         }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static SocketClient Instance()
         {
-            return null;
+            if (_instance == null)
+                _instance = new SocketClient();
+            return _instance;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void register()
         {
+            SendMessage(IDENTITY);
         }
 
         /// <summary>
-        /// Returns true on every call, so the result does not signal that a connection opened.
+        /// Waits up to five seconds for the connection; returns whether it opened.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Start()
         {
-            return true;
+            _Socket = new WebSocket4Net.WebSocket(ServerPath);
+            _Socket.Opened += _Socket_Opened;
+            _Socket.Closed += _Socket_Closed;
+            _Socket.Error += _Socket_Error;
+            _Socket.MessageReceived += _Socket_MessageReceived;
+            _Socket.Open();
+            for (int i = 0; i < 50 && !_IsStart && _Socket.State != WebSocketState.Closed; i++)
+                Thread.Sleep(100);
+            return _IsStart;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void _Socket_MessageReceived(object sender, MessageReceivedEventArgs e)
         {
+            lock (_MessageQueue)
+                _MessageQueue.Enqueue(e.Message);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void _Socket_Opened(object sender, EventArgs e)
         {
+            _IsStart = true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void _Socket_Error(object sender, ErrorEventArgs e)
         {
+            RPALog.WriteLog("SocketClient", e.Exception.Message);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void _Socket_Closed(object sender, EventArgs e)
         {
+            if (sender == _Socket)
+                _IsStart = false;
         }
 
         /// <summary>
@@ -88,11 +106,21 @@ namespace ZalriVel
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void IEStartReceiveMessage()
         {
+            _SendMessageThread = new Thread(SendMessageHandler) { IsBackground = true };
+            _SendMessageThread.Start();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void SendMessageHandler()
         {
+            while (_IsStart)
+            {
+                string message = ReceiveMessage();
+                if (message == null)
+                    Thread.Sleep(10);
+                else
+                    RaiseMessage?.Invoke(message);
+            }
         }
 
         /// <summary>
@@ -101,18 +129,24 @@ namespace ZalriVel
         [MethodImpl(MethodImplOptions.NoInlining)]
         public int SendMessage(string Message)
         {
-            return 0;
+            if (_Socket == null || _Socket.State != WebSocketState.Open)
+                return -1;
+            _Socket.Send(Message);
+            return Message.Length;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string ReceiveMessage()
         {
-            return null;
+            lock (_MessageQueue)
+                return _MessageQueue.Count > 0 ? _MessageQueue.Dequeue() : null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Dispose()
         {
+            _IsStart = false;
+            _Socket?.Close();
         }
 
         /// <summary>

@@ -1,0 +1,4 @@
+namespace ZalriVel
+{
+    public delegate void SendBytesEvent(object sender, uint flag, byte[] data);
+}

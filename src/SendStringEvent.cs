@@ -1,0 +1,4 @@
+namespace ZalriVel
+{
+    public delegate void SendStringEvent(object sender, uint flag, string str);
+}
