@@ -46,7 +46,7 @@ namespace SHDocVw
             BeforeNavigate2?.Invoke(this, ref url);
             Busy = true;
             ReadyState = tagREADYSTATE.READYSTATE_LOADING;
-            Document = HTMLDocument.Load(XElement.Load(URL), URL);
+            Document = HTMLDocument.Load(XElement.Load(URL));
             Busy = false;
             ReadyState = tagREADYSTATE.READYSTATE_COMPLETE;
             DocumentComplete?.Invoke(this, ref url);

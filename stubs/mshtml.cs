@@ -83,15 +83,14 @@ namespace mshtml
 
     public class HTMLDocument
     {
-        public string url { get; set; }
         public IHTMLElement documentElement { get; private set; }
         public HTMLWindow parentWindow { get; } = new HTMLWindow();
         public IHTMLElementCollection all { get; } = new HTMLElementCollection();
         public event HTMLDocumentEvents2_onmousemoveEventHandler onmousemove;
 
-        public static HTMLDocument Load(XElement html, string url)
+        public static HTMLDocument Load(XElement html)
         {
-            var doc = new HTMLDocument { url = url };
+            var doc = new HTMLDocument();
             doc.parentWindow.document = doc;
             doc.documentElement = doc.Build(html, null);
             return doc;
@@ -100,7 +99,7 @@ namespace mshtml
         private HTMLElement Build(XElement x, HTMLElement parent)
         {
             var e = x.Name == "iframe"
-                ? new HTMLIFrameElement { contentWindow = Load(x.Elements().First(), url).parentWindow }
+                ? new HTMLIFrameElement { contentWindow = Load(x.Elements().First()).parentWindow }
                 : new HTMLElement();
             e.tagName = x.Name.LocalName.ToUpper();
             e.parentElement = parent;
