@@ -104,37 +104,37 @@ namespace ZalriVel
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void BeforeNavigate2(object o, ref object p)
+        private void BeforeNavigate2(object pDisp, ref object url)
         {
-            BeforeNavigate2(p.ToString());
+            BeforeNavigate2(url.ToString());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void BeforeNavigate2(string o)
+        private void BeforeNavigate2(string url)
         {
             if (mainDocument != null)
                 StopPicker();
-            activeUrl = o;
-            WriteLog("BeforeNavigate2", o);
+            activeUrl = url;
+            WriteLog("BeforeNavigate2", url);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnDocumentComplete(object o, ref object p)
+        private void OnDocumentComplete(object pDisp, ref object url)
         {
-            if (o != webBrowser)
+            if (pDisp != webBrowser)
                 return;
             mainDocument = (HTMLDocument)webBrowser.Document;
-            activeUrl = p.ToString();
+            activeUrl = url.ToString();
             WriteLog("DocumentComplete", activeUrl);
         }
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void AddMouseMoveListener(HTMLDocument o)
+        private void AddMouseMoveListener(HTMLDocument document)
         {
-            o.onmousemove += Document_onmousemove;
-            foreach (IHTMLIFrameElement frame in o.getElementsByTagName("iframe"))
+            document.onmousemove += Document_onmousemove;
+            foreach (IHTMLIFrameElement frame in document.getElementsByTagName("iframe"))
                 FramesRecursion(frame);
         }
 
@@ -153,16 +153,16 @@ namespace ZalriVel
         /// The outputs are the mouse's client point in the document.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void HandleMouseMove(HTMLDocument o, out int p, out int s)
+        private void HandleMouseMove(HTMLDocument document, out int clientX, out int clientY)
         {
-            p = o.parentWindow.@event.clientX;
-            s = o.parentWindow.@event.clientY;
-            IHTMLElement element = o.elementFromPoint(p, s);
+            clientX = document.parentWindow.@event.clientX;
+            clientY = document.parentWindow.@event.clientY;
+            IHTMLElement element = document.elementFromPoint(clientX, clientY);
             if (element == activeElement)
                 return;
             RemoveActiveElementStyle();
             activeElement = element;
-            SetElementStyle(o, MARKSTYLE, "2px solid red");
+            SetElementStyle(document, MARKSTYLE, "2px solid red");
             xpath = JoinXpath(element);
             float left = 0, top = 0;
             for (IHTMLElement e = element; e != null; e = e.offsetParent)
@@ -190,9 +190,9 @@ namespace ZalriVel
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SetElementStyle(HTMLDocument o, string p, string s)
+        private void SetElementStyle(HTMLDocument document, string name, string value)
         {
-            activeElement.style.setAttribute(p, s);
+            activeElement.style.setAttribute(name, value);
         }
 
 
@@ -203,10 +203,10 @@ namespace ZalriVel
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void RemoveMouseMoveListener(HTMLDocument o)
+        private void RemoveMouseMoveListener(HTMLDocument document)
         {
-            o.onmousemove -= Document_onmousemove;
-            foreach (IHTMLIFrameElement frame in o.getElementsByTagName("iframe"))
+            document.onmousemove -= Document_onmousemove;
+            foreach (IHTMLIFrameElement frame in document.getElementsByTagName("iframe"))
             {
                 HTMLDocument frameDocument = FrameDocument(frame);
                 if (frameDocument != null)
@@ -221,20 +221,20 @@ namespace ZalriVel
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void GetPos(float o, float p, float s, float v)
+        private void GetPos(float left, float top, float width, float height)
         {
-            x = o + toolBarWidth;
-            y = p + toolBarHeight - scrollHeight;
-            width = s;
-            height = v;
+            x = left + toolBarWidth;
+            y = top + toolBarHeight - scrollHeight;
+            this.width = width;
+            this.height = height;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void RemoveStyle(HTMLDocument o)
+        private void RemoveStyle(HTMLDocument document)
         {
-            foreach (IHTMLElement element in o.all)
+            foreach (IHTMLElement element in document.all)
                 element.style.removeAttribute(MARKSTYLE);
-            foreach (IHTMLIFrameElement frame in o.getElementsByTagName("iframe"))
+            foreach (IHTMLIFrameElement frame in document.getElementsByTagName("iframe"))
             {
                 HTMLDocument frameDocument = FrameDocument(frame);
                 if (frameDocument != null)
@@ -247,9 +247,9 @@ namespace ZalriVel
         /// Returns false for a null frame or one whose document cannot be reached.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool FramesRecursion(IHTMLIFrameElement frameDoc)
+        public bool FramesRecursion(IHTMLIFrameElement frame)
         {
-            HTMLDocument frameDocument = FrameDocument(frameDoc);
+            HTMLDocument frameDocument = FrameDocument(frame);
             if (frameDocument == null)
                 return false;
             AddMouseMoveListener(frameDocument);
@@ -269,12 +269,12 @@ namespace ZalriVel
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private MemoryStream GetMemoryStream(int o, int p, int s, int v)
+        private MemoryStream GetMemoryStream(int x, int y, int width, int height)
         {
-            using (Bitmap bitmap = new Bitmap(s, v))
+            using (Bitmap bitmap = new Bitmap(width, height))
             {
                 using (Graphics graphics = Graphics.FromImage(bitmap))
-                    graphics.CopyFromScreen(o, p, 0, 0, new Size(s, v));
+                    graphics.CopyFromScreen(x, y, 0, 0, new Size(width, height));
                 MemoryStream stream = new MemoryStream();
                 bitmap.Save(stream, ImageFormat.Png);
                 return stream;
@@ -282,14 +282,14 @@ namespace ZalriVel
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private string ImageToBase64(MemoryStream o)
+        private string ImageToBase64(MemoryStream stream)
         {
-            using (o)
-                return Convert.ToBase64String(o.ToArray());
+            using (stream)
+                return Convert.ToBase64String(stream.ToArray());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private Bitmap Base64ToImage(string o)
+        private Bitmap Base64ToImage(string base64)
         {
             return null;
         }
@@ -466,30 +466,30 @@ namespace ZalriVel
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private int getChildIndexByName(IHTMLElementCollection doc, int p, string name)
+        private int getChildIndexByName(IHTMLElementCollection children, int n, string name)
         {
-            for (int i = 0; i < doc.length; i++)
-                if (string.Equals(((IHTMLElement)doc.item(i)).tagName, name, StringComparison.OrdinalIgnoreCase) && --p == 0)
+            for (int i = 0; i < children.length; i++)
+                if (string.Equals(((IHTMLElement)children.item(i)).tagName, name, StringComparison.OrdinalIgnoreCase) && --n == 0)
                     return i;
             return -1;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void joinXpath(IHTMLElement o, ref string p)
+        private void joinXpath(IHTMLElement element, ref string path)
         {
-            if (o == null)
+            if (element == null)
                 return;
             int n = 1;
-            if (o.parentElement != null)
-                foreach (IHTMLElement sibling in (IHTMLElementCollection)o.parentElement.children)
+            if (element.parentElement != null)
+                foreach (IHTMLElement sibling in (IHTMLElementCollection)element.parentElement.children)
                 {
-                    if (sibling == o)
+                    if (sibling == element)
                         break;
-                    if (sibling.tagName == o.tagName)
+                    if (sibling.tagName == element.tagName)
                         n++;
                 }
-            p = "/" + o.tagName.ToLower() + "[" + n + "]" + p;
-            joinXpath(o.parentElement, ref p);
+            path = "/" + element.tagName.ToLower() + "[" + n + "]" + path;
+            joinXpath(element.parentElement, ref path);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
