@@ -17,7 +17,8 @@ namespace ZalriVel
         /// Queue&lt;string&gt; is not thread-safe; any access from more than one thread needs
         /// outside locking.
         /// </summary>
-        private Queue<string> _MessageQueue = new Queue<string>();
+        private System.Collections.Generic.Queue<string> _MessageQueue =
+            new System.Collections.Generic.Queue<string>();
 
         /// <summary>
         /// 发生服务器返回收到消息
@@ -28,7 +29,7 @@ namespace ZalriVel
         /// Created and wired to the four handlers below; WebSocket4Net may raise those events on
         /// threads other than the caller's.
         /// </summary>
-        private WebSocket _Socket;
+        private WebSocket4Net.WebSocket _Socket;
 
         private Thread _SendMessageThread;
         /// <summary>
@@ -62,7 +63,7 @@ namespace ZalriVel
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Start()
         {
-            _Socket = new WebSocket(ServerPath);
+            _Socket = new WebSocket4Net.WebSocket(ServerPath);
             _Socket.Opened += _Socket_Opened;
             _Socket.Closed += _Socket_Closed;
             _Socket.Error += _Socket_Error;
